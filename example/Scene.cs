@@ -53,8 +53,10 @@ public static class Scene
 	Call(manager, "Update");
     }
 
+    // Seeded, so that each run plays the same groove.
     static void Main()
     {
+	Random.InitState(1);
 	var manager = Build();
 	Call(manager, "Start");
 	for (int frame = 0; frame != 20 * 60; ++frame)
