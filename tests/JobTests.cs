@@ -89,9 +89,9 @@ public class JobTests
 		// time, name, "source", which, "pitch", pitch
 		var word = line.Split(' ');
 		Assert.Equal(Step() % 2 + 1, int.Parse(word[3]));
-		int e = Array.IndexOf(src, manager._source1.FindIndex(a => a.gameObject.name == word[1]));
+		int i = manager._source1.FindIndex(a => a.gameObject.name == word[1]), e = Array.IndexOf(src, i);
 		float pitch = float.Parse(word[5]);
-		if (manager._source1[src[e]].GetComponent<Sample>()._pitchBend && e != (int)Event.Dot && e != (int)Event.Hook)
+		if (manager._source1[i].GetComponent<Sample>()._pitchBend && e != (int)Event.Dot && e != (int)Event.Hook)
 		    Assert.InRange(pitch, 0.98f, 1.02f);
 		else
 		    Assert.Equal(1.0f, pitch);
