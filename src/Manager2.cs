@@ -175,7 +175,7 @@ public class Manager2 : MonoBehaviour
 	    int beat = (Mathf.FloorToInt(_tNow / BEATRATE) % 8);
 	    int bar = (Mathf.FloorToInt(_tNow / BEATRATE) / 8) % 8;
 	    bool side = (beat % 2) == 1;
-	    float latency = 0.1f - beats;
+	    float latency = 0.1f - (_tNow - beats * BEATRATE);
 
 	    for (var e = 0; e != Event_COUNT; ++e)
 		if (_bar[_pattern[bar]]._play[e, beat])

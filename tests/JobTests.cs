@@ -89,6 +89,9 @@ public class JobTests
 		// time, name, "source", which, "pitch", pitch
 		var word = line.Split(' ');
 		Assert.Equal(Step() % 2 + 1, int.Parse(word[3]));
+		// Each sound keeps 0.1 s behind its step, but for the hook that may sound at once at a pattern's end.
+		if (Step() % 32 != 0)
+		    Assert.Equal(Step() * 0.12 + 0.1, double.Parse(word[0].TrimEnd('s')), 0.002);
 		int i = manager._source1.FindIndex(a => a.gameObject.name == word[1]), e = Array.IndexOf(src, i);
 		float pitch = float.Parse(word[5]);
 		if (manager._source1[i].GetComponent<Sample>()._pitchBend && e != (int)Event.Dot && e != (int)Event.Hook)
