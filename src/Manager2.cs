@@ -96,7 +96,10 @@ public class Manager2 : MonoBehaviour
 			    && _src[e2] == i
 			    )
 			{
-			    Choose(e);
+			    if (Free(e))
+				Choose(e);
+			    else
+				Debug.LogError("Didn't Choose!");
 			    return;
 			}
 		    }
@@ -109,6 +112,20 @@ public class Manager2 : MonoBehaviour
 	    }
 
 	    Debug.LogError("Didn't Choose!");
+	}
+
+	// Is a sample rated for e held by no other Event?
+	bool Free(Event e)
+	{
+	    for (int i = 0; i != _source1.Count; ++i)
+	    {
+		bool held = false;
+		for (int e2 = 0; e2 != Event_COUNT; ++e2)
+		    held |= (int)e != e2 && _src[e2] == i;
+		if (!held && _source1[i].GetComponent<Sample>().Get(e) > 0.0f)
+		    return true;
+	    }
+	    return false;
 	}
 
     void ChangePattern()

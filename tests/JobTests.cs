@@ -64,13 +64,18 @@ public class JobTests
 	manager.Choose(Event.Kick);
 	Assert.Equal(tom, src[(int)Event.Kick]);
 
-	manager._source1[tom].GetComponent<Sample>().Set(Event.Kick, 0);
-	snare.Set(Event.Kick, 0);
-	manager._samplestotal.Set(Event.Kick, 0);
 	var error = new StringWriter();
 	Console.SetError(error);
+	// Only the snare's own sample is left rated for the kick.
+	manager._source1[tom].GetComponent<Sample>().Set(Event.Kick, 0);
+	manager._samplestotal.Set(Event.Kick, 10);
 	manager.Choose(Event.Kick);
-	Assert.Equal("Didn't Choose!", error.ToString().Trim());
+	Assert.Equal(tom, src[(int)Event.Kick]);
+
+	snare.Set(Event.Kick, 0);
+	manager._samplestotal.Set(Event.Kick, 0);
+	manager.Choose(Event.Kick);
+	Assert.Equal(new[] { "Didn't Choose!", "Didn't Choose!" }, error.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
     }
 
     [Fact]
