@@ -181,7 +181,7 @@ public class Manager2 : MonoBehaviour
 		{
 		    if ((_roll && rNew(0.4f))
 			||
-			(_roll && rNew(0.6f))
+			(!_roll && rNew(0.6f))
 			)
 			_source1[_src[(int)Event.Hook]].Play();
 		}
