@@ -28,7 +28,7 @@ public class Manager2 : MonoBehaviour
     int[] _src = new int[Event_COUNT];
     int[] _pattern = new int[8];
 
-    int _transform = 32;
+    int _patternSteps = 32;
 
     bool rNew(float limit)
     {
@@ -131,7 +131,7 @@ public class Manager2 : MonoBehaviour
     void ChangePattern()
     {
 	bool longmeasure = rNew(0.45f);
-	_transform = longmeasure ? 32 : 64;
+	_patternSteps = longmeasure ? 32 : 64;
 
 	_roll = rNew(0.45f);
 	float rate = longmeasure ? 0.25f : 0.8f;
@@ -163,7 +163,7 @@ public class Manager2 : MonoBehaviour
         float beats = Mathf.Floor(_tNow / BEATRATE);
         if (Mathf.Floor(_tNow / BEATRATE) > Mathf.Floor(_tWas / BEATRATE))
         {
-	    if ((int)beats % _transform == 0)
+	    if ((int)beats % _patternSteps == 0)
 	    {
 		_bar[0] = new Bar3(_bar[0]);
 		_bar[0].WhatToChange();

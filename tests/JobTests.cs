@@ -118,19 +118,19 @@ public class JobTests
 	for (int frame = 0; frame != 3000; ++frame)
 	{
 	    var main = bars[0];
-	    int transform = Field<int>(manager, "_transform"), step = Step();
+	    int patternSteps = Field<int>(manager, "_patternSteps"), step = Step();
 	    roll.SetValue(manager, true);
 	    var lines = Frame(manager);
 	    if (Step() == step)
 		continue;
-	    Assert.Equal(Step() % transform == 0, bars[0] != main);
+	    Assert.Equal(Step() % patternSteps == 0, bars[0] != main);
 	    if (bars[0] == main)
 		continue;
 	    ++rewrites;
 	    Assert.True(bars[0]._play[(int)Event.Kick, 0]);
 	    Assert.NotSame(bars[0], bars[1]);
 	    Assert.NotSame(bars[1], bars[2]);
-	    Assert.Contains(Field<int>(manager, "_transform"), new[] { 32, 64 });
+	    Assert.Contains(Field<int>(manager, "_patternSteps"), new[] { 32, 64 });
 	    Assert.Contains(string.Concat(Field<int[]>(manager, "_pattern")), new[] { "00110012", "00020002", "00110011", "00000000" });
 	    var hook = manager._source1[Field<int[]>(manager, "_src")[(int)Event.Hook]].gameObject.name;
 	    hooks += lines.Count(line => line.Contains(" " + hook + " source 1 "));
