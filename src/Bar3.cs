@@ -15,7 +15,7 @@ public class Bar3
 	{
 	    for (int i = 0; i != BEATS; ++i)
 		_play[e, i] = false;
-	    _play[0, 0] = true;
+	    _play[(int)Event.Kick, 0] = true;
 	    _change[e] = false;
 	}
     }
@@ -99,70 +99,70 @@ public class Bar3
 	if (_change[(int)Event.Kick])
 	{
 	    if (mustkick)
-		_play[0, 0] = true;
+		_play[(int)Event.Kick, 0] = true;
 	    else
-		_play[0, 0] = rNew(0.5f);
+		_play[(int)Event.Kick, 0] = rNew(0.5f);
 
-	    _play[0, 1] = rNew(0.25f);		    // and
-	    _play[0, 2] = rNew(0.5f);		    // 2
-	    if (!(_play[0, 1] && _play[0, 2]))
-		_play[0, 3] = rNew(0.25f);		// 2 and
+	    _play[(int)Event.Kick, 1] = rNew(0.25f);		    // and
+	    _play[(int)Event.Kick, 2] = rNew(0.5f);		    // 2
+	    if (!(_play[(int)Event.Kick, 1] && _play[(int)Event.Kick, 2]))
+		_play[(int)Event.Kick, 3] = rNew(0.25f);		// 2 and
 	    else
-		_play[0, 3] = false;
+		_play[(int)Event.Kick, 3] = false;
 
-	    if (!_play[0, 2] && !_play[0, 3])
+	    if (!_play[(int)Event.Kick, 2] && !_play[(int)Event.Kick, 3])
 	    {
 		if (rNew(0.6f))
 		{
-		    if (!_play[1, 6])
-			_play[0, 6] = rNew(0.25f);  // 4
+		    if (!_play[(int)Event.Snare, 6])
+			_play[(int)Event.Kick, 6] = rNew(0.25f);  // 4
 		}
 		else
 		{
-		    if (!_play[1, 7] && !_play[0, 1])
-			_play[0, 7] = rNew(0.25f); // 4 and
+		    if (!_play[(int)Event.Snare, 7] && !_play[(int)Event.Kick, 1])
+			_play[(int)Event.Kick, 7] = rNew(0.25f); // 4 and
 		}
 	    }
 	    else
 	    {
-		_play[0, 6] = false;
-		_play[0, 7] = false;
+		_play[(int)Event.Kick, 6] = false;
+		_play[(int)Event.Kick, 7] = false;
 	    }
 
-	    if (!_play[0, 1] && !_play[0, 3] && !_play[0, 6] && !_play[0, 7])
-		_play[0, 4] = rNew(0.25f); //and 2
+	    if (!_play[(int)Event.Kick, 1] && !_play[(int)Event.Kick, 3] && !_play[(int)Event.Kick, 6] && !_play[(int)Event.Kick, 7])
+		_play[(int)Event.Kick, 4] = rNew(0.25f); //and 2
 	    else
-		_play[0, 4] = false;
+		_play[(int)Event.Kick, 4] = false;
 	}
 
 	if (_change[(int)Event.Snare])
 	{
-	    _play[1, 4] = true;
+	    _play[(int)Event.Snare, 4] = true;
 
-	    if (!_play[0, 6])
+	    if (!_play[(int)Event.Kick, 6])
 	    {
-		_play[1, 6] = rNew(0.25f); //4
-		if (!_play[1, 6])
+		_play[(int)Event.Snare, 6] = rNew(0.25f); //4
+		if (!_play[(int)Event.Snare, 6])
 		{
-		    _play[1, 5] = rNew(0.15f); //and 4
-		    if (!_play[0, 7])
-			_play[1, 7] = rNew(0.15f); // 4 and
+		    _play[(int)Event.Snare, 5] = rNew(0.15f); //and 4
+		    if (!_play[(int)Event.Kick, 7])
+			_play[(int)Event.Snare, 7] = rNew(0.15f); // 4 and
 		    else
-			_play[1, 7] = false;
+			_play[(int)Event.Snare, 7] = false;
 		}
 	    }
 	}
 
 	if (_change[(int)Event.Open])
 	{
-	    if (_play[0, 6] || _play[1, 6])
+	    if (_play[(int)Event.Kick, 6] || _play[(int)Event.Snare, 6])
 		_play[(int)Event.Open, 6] = rNew(0.1f);
 	    else
 		_play[(int)Event.Open, 6] = rNew(0.5f);
 
 	    if (_play[(int)Event.Open, 6])
 	    {
-		if (_play[0, 2])
+		if (_play[(int)Event.Kick, 2])
 		    _play[(int)Event.Open, 2] = rNew(0.3f);
 		else
 		    _play[(int)Event.Open, 2] = rNew(0.7f);
@@ -185,12 +185,12 @@ public class Bar3
 	    {
 		for (int i = 0; i < BEATS; ++i)
 		{
-		    if (!_play[3, i])
+		    if (!_play[(int)Event.Open, i])
 		    {
 			if (i % hRatio == 0)
-			    _play[2, i] = rNew(0.8f);
+			    _play[(int)Event.Hat, i] = rNew(0.8f);
 			else
-			    _play[2, i] = rNew(0.2f);
+			    _play[(int)Event.Hat, i] = rNew(0.2f);
 		    }
 		}
 	    }
