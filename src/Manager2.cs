@@ -189,8 +189,8 @@ public class Manager2 : MonoBehaviour
 		ChangePattern();
 	    }
 
-	    int beat = (Mathf.FloorToInt(_tNow / BEATRATE) % 8);
-	    int bar = (Mathf.FloorToInt(_tNow / BEATRATE) / 8) % 8;
+	    int beat = (Mathf.FloorToInt(_tNow / BEATRATE) % Bar3.BEATS);
+	    int bar = (Mathf.FloorToInt(_tNow / BEATRATE) / Bar3.BEATS) % 8;
 	    bool side = (beat % 2) == 1;
 	    float latency = 0.1f - (_tNow - beats * BEATRATE);
 
